@@ -19,7 +19,6 @@ using Valmebex.Graph.Elements;
 using Valmebex.UILibrary;
 using Valmebex.UILibrary.Wpf;
 using PrimeWorks.CommonData;
-using PrimeWorks.CommonData.LoggingFunction;
 using PrimeWorks.DataBaseLibrary;
 using PluginResources = Valmebex.GraphPlugin.Resources;
 
@@ -177,6 +176,8 @@ namespace Valmebex.GraphPlugin
 			InitializeComponent();
 			m_Database = a_Database;
 			AddIntervals();
+			foreach (DataRange dataRange in Enum.GetValues(typeof(DataRange)))
+				m_ComboBox_DataRange.Items.Add(new EnumUIObject(dataRange, dataRange.ToTranslatedString(typeof(DataRange), PluginResources.ResourceManager, "strDataRange")));
 			// Index 8 is the "20 minutes" entry in the order AddIntervals adds them. Selecting it
 			// raises SelectionChanged, but RederiveSelectedTrace does nothing while no trace is
 			// selected.
@@ -555,11 +556,9 @@ namespace Valmebex.GraphPlugin
 					break;
 				case DataRange.LastWeek: {
 						DateTime currentTime = System.DateTime.Now;
-						// DayOfWeek counts Sunday as 0, so this is the preceding Sunday and the
-						// next line moves to Monday. On a Wednesday it goes back 3 days to Sunday.
-						// On a Sunday it goes back 0 days, so the "week start" becomes the
-						// following day.
-						DateTime thisWeekStart = currentTime.Date.AddDays(-(int)currentTime.Date.DayOfWeek);
+						// This is the Sunday before this week's Monday and the next line moves to
+						// Monday. On a Wednesday it goes back 3 days, on a Sunday 7.
+						DateTime thisWeekStart = currentTime.Date.AddDays(-(((int)currentTime.Date.DayOfWeek + 6) % 7) - 1);
 						DateTime weekStart = thisWeekStart.AddDays(1); // Bias placing monday at start of week.
 						visibleRange = new Range(DateTimeAxisCalculator.DateTimeToDouble(weekStart.AddDays(-7)),
 							DateTimeAxisCalculator.DateTimeToDouble(weekStart));
@@ -567,7 +566,7 @@ namespace Valmebex.GraphPlugin
 					break;
 				case DataRange.ThisWeek: {
 						DateTime currentTime = System.DateTime.Now;
-						DateTime thisWeekStart = currentTime.Date.AddDays(-(int)currentTime.Date.DayOfWeek);
+						DateTime thisWeekStart = currentTime.Date.AddDays(-(((int)currentTime.Date.DayOfWeek + 6) % 7) - 1);
 						DateTime weekStart = thisWeekStart.AddDays(1); // Bias placing monday at start of week.
 						visibleRange = new Range(DateTimeAxisCalculator.DateTimeToDouble(weekStart),
 							DateTimeAxisCalculator.DateTimeToDouble(weekStart) + 7);
@@ -1117,7 +1116,7 @@ namespace Valmebex.GraphPlugin
 			newValue += Convert.ToDecimal(a_OffsetPeriod);
 			m_OverlayTrace.Trace.XAxis.Transform.Offset = Convert.ToDouble(newValue);
 			// A visible compare trace is rebuilt for the new shift.
-			if (m_CompareTrace != null) CreateCompareTrace(m_OverlayTrace, m_RootOverlayTrace);
+			if (m_CompareTrace != null && m_Button_Compare.IsChecked == true) CreateCompareTrace(m_OverlayTrace, m_RootOverlayTrace);
 		}
 
 		private void TakeScreenShot()
