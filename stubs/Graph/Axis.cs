@@ -59,12 +59,20 @@ namespace Valmebex.Graph.DataModel
 		}
 
 		/// <summary>
+		/// A value of the chart's view to data, the opposite of ApplyScaleAndOffset.
+		/// </summary>
+		internal double ViewToData(double a_Value)
+		{
+			return a_Value * Transform.Scale + Transform.Offset;
+		}
+
+		/// <summary>
 		/// The chart's visible range in this axis's data values.
 		/// </summary>
 		public Range GetCurrentRange()
 		{
 			Range view = m_Chart.GetCurrentRange(m_Orientation);
-			return new Range(view.Start * Transform.Scale + Transform.Offset, view.End * Transform.Scale + Transform.Offset);
+			return new Range(ViewToData(view.Start), ViewToData(view.End));
 		}
 	}
 }

@@ -173,8 +173,7 @@ namespace Valmebex.Graph.Elements
 			Size area = AreaSize;
 			double x = m_View.Left + a_Point.X / area.Width * m_View.Width;
 			double y = m_View.Bottom - a_Point.Y / area.Height * m_View.Height;
-			return new Point(x * a_Trace.XAxis.Transform.Scale + a_Trace.XAxis.Transform.Offset,
-				y * a_Trace.YAxis.Transform.Scale + a_Trace.YAxis.Transform.Offset);
+			return new Point(a_Trace.XAxis.ViewToData(x), a_Trace.YAxis.ViewToData(y));
 		}
 
 		/// <summary>

@@ -148,10 +148,18 @@ namespace PrimeWorks.CommonData
 				return false;
 			}
 			a_Time = m_Times[a_Index];
-			a_Value = m_Values[a_Index] == NO_VALUE ? NO_VALUE : DataUnitsType.ConvertUnits(m_Values[a_Index], DataUnits.DataUnitsEnum, m_CursorUnits);
+			a_Value = ReadingIn(a_Index, m_CursorUnits);
 			return true;
 		}
 		#endregion
+
+		/// <summary>
+		/// The reading at a_Index in a_Units; a gap stays NO_VALUE.
+		/// </summary>
+		private double ReadingIn(int a_Index, DataUnitsEnum a_Units)
+		{
+			return m_Values[a_Index] == NO_VALUE ? NO_VALUE : DataUnitsType.ConvertUnits(m_Values[a_Index], DataUnits.DataUnitsEnum, a_Units);
+		}
 
 		/// <summary>
 		/// The reading, in DataUnits, whose interval holds a_Time; the cursor stays where it is.
@@ -174,7 +182,7 @@ namespace PrimeWorks.CommonData
 			if (!a_Before && (index < 0 || m_Times[index] != a_Time)) index++;
 			if (index < 0 || index >= m_Times.Count) return NO_VALUE;
 			a_Time = m_Times[index];
-			return m_Values[index] == NO_VALUE ? NO_VALUE : DataUnitsType.ConvertUnits(m_Values[index], DataUnits, a_Units);
+			return ReadingIn(index, a_Units.DataUnitsEnum);
 		}
 
 		private int IndexAtOrBefore(DateTime a_Time)
@@ -195,8 +203,9 @@ namespace PrimeWorks.CommonData
 			total.DerivedDataOrigin = DerivedDataOrigin;
 			double sum = 0;
 			for (int i = 0; i < m_Times.Count; i++) {
-				if (m_Values[i] != NO_VALUE) sum += DataUnitsType.ConvertUnits(m_Values[i], DataUnits.DataUnitsEnum, a_Units);
-				total.AddReading(m_Times[i], m_Values[i] == NO_VALUE ? NO_VALUE : sum);
+				double value = ReadingIn(i, a_Units);
+				if (value != NO_VALUE) sum += value;
+				total.AddReading(m_Times[i], value == NO_VALUE ? NO_VALUE : sum);
 			}
 			return total;
 		}
