@@ -65,6 +65,10 @@ namespace Valmebex.GraphPlugin
 		private bool m_IsDataCompareAbsolute = false;
 		private bool m_MovingLabel = false;
 		private ChartLabel m_LabelToMove = null;
+		/// <summary>
+		/// The view value of the first Region Zoom click, or null before it.
+		/// </summary>
+		private double? m_RegionZoomStart = null;
 		private DataBase m_Database;
 		private TraceData m_RootOverlayTrace;
 		private TraceData m_OverlayTrace;
@@ -1382,6 +1386,19 @@ namespace Valmebex.GraphPlugin
 				CreateAndEditNewLabel(e.GetPosition(Chart.TraceArea));
 				m_Button_AddLabel.IsChecked = false;
 			}
+			// Region Zoom takes one click at each end of the date range, shows that range and
+			// then switches itself off.
+			if (m_Button_RegionZoom.IsChecked == true) {
+				Range currentRange = Chart.GetCurrentRange(AxisOrientation.X);
+				double clickValue = currentRange.Start + e.GetPosition(Chart.TraceArea).X / Chart.TraceArea.ActualWidth * currentRange.Size;
+				if (m_RegionZoomStart == null) {
+					m_RegionZoomStart = clickValue;
+				} else {
+					Chart.ViewRange(new Range(Math.Min(m_RegionZoomStart.Value, clickValue), Math.Max(m_RegionZoomStart.Value, clickValue)), AxisOrientation.X, true, true);
+					m_RegionZoomStart = null;
+					m_Button_RegionZoom.IsChecked = false;
+				}
+			}
 			if (m_MovingLabel) {
 				MoveLabel(m_LabelToMove, e.GetPosition(Chart.TraceArea));
 				LabelMoveOff();
@@ -1414,6 +1431,7 @@ namespace Valmebex.GraphPlugin
 			foreach (TraceData traceData in m_TraceDataCollection) {
 				if (traceData.Trace.Labels.Contains(labelToRemove)) {
 					traceData.LoggedData.DataLabels.Remove(((LoggingFunction.DataLabel)(labelToRemove.Tag)));
+					traceData.NeedsSaving = true;
 				}
 			}
 			labelToRemove.ParentTrace.Labels.Remove(labelToRemove);
@@ -1428,8 +1446,9 @@ namespace Valmebex.GraphPlugin
 
 		private void m_Button_RegionZoom_Click(object sender, RoutedEventArgs e)
 		{
-			// Starting Region Zoom cancels any pending label move.
+			// Starting or stopping Region Zoom cancels any pending label move and region start.
 			LabelMoveOff();
+			m_RegionZoomStart = null;
 		}
 
 		private void ChartLabel_LabelChanged(object sender, RoutedEventArgs e)
@@ -1445,9 +1464,11 @@ namespace Valmebex.GraphPlugin
 			switch (e.Key) {
 				case Key.Right:
 					OffsetOverlay(((TimeSpan)(m_ComboBox_OverlayControlInterval.SelectedValue as ComboBoxItem).Tag).TotalDays);
+					e.Handled = true;
 					break;
 				case Key.Left:
 					OffsetOverlay(-(((TimeSpan)(m_ComboBox_OverlayControlInterval.SelectedValue as ComboBoxItem).Tag).TotalDays));
+					e.Handled = true;
 					break;
 			}
 		}
