@@ -26,6 +26,7 @@ namespace Valmebex.GraphPlugin.Example
 		{
 			Text = "Example host - right-click an object";
 			Controls.Add(m_TreeView);
+			m_TreeView.ItemDrag += (sender, e) => m_TreeView.DoDragDrop((e.Item as TreeNode).Tag, DragDropEffects.Copy);
 			m_PlugIn.Host = this;
 			m_PlugIn.Init();
 
@@ -59,6 +60,7 @@ namespace Valmebex.GraphPlugin.Example
 		{
 			if (a_Parent != null) m_Database.AddObject(a_Parent, a_Object);
 			TreeNode node = a_Nodes.Add(a_Object.Name);
+			node.Tag = a_Object;
 			PWContextMenuItem[] items = m_PlugIn.ContextMenuItems(string.Empty, a_Object);
 			if (items != null) {
 				node.ContextMenuStrip = new ContextMenuStrip();

@@ -1,6 +1,7 @@
 // Stand-in for the maker's WPF chart library (assembly Graph): the chart control. It keeps the
 // traces, axes and visible range, and raises RangeChanged and ChartAreaClick. It draws no trace;
-// it only places the traces' labels on its trace area, so that they can be used.
+// it only places the traces' labels on its trace area, so that they can be used, and places them
+// again when it is redrawn.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -202,10 +203,11 @@ namespace Valmebex.Graph.Elements
 		}
 
 		/// <summary>
-		/// The stand-in draws no trace.
+		/// Places the labels again for the chart's current size; the stand-in draws no trace.
 		/// </summary>
 		public void RedrawAll()
 		{
+			PlaceLabels();
 		}
 	}
 }

@@ -13,14 +13,17 @@ namespace PrimeWorks.DataBaseLibrary
 
 	public class DataBase
 	{
-		private Dictionary<PWObject, List<PWObject>> m_Children = new Dictionary<PWObject, List<PWObject>>();
+		/// <summary>
+		/// Children under their parent's name, so that a dropped copy of the parent finds them too.
+		/// </summary>
+		private Dictionary<string, List<PWObject>> m_Children = new Dictionary<string, List<PWObject>>();
 		private Dictionary<string, LoggingFunction> m_LoggedData = new Dictionary<string, LoggingFunction>();
 		private Dictionary<string, EventData> m_EventData = new Dictionary<string, EventData>();
 
 		public void AddObject(PWObject a_Parent, PWObject a_Object)
 		{
-			if (!m_Children.ContainsKey(a_Parent)) m_Children.Add(a_Parent, new List<PWObject>());
-			m_Children[a_Parent].Add(a_Object);
+			if (!m_Children.ContainsKey(a_Parent.Name)) m_Children.Add(a_Parent.Name, new List<PWObject>());
+			m_Children[a_Parent.Name].Add(a_Object);
 		}
 
 		/// <summary>
@@ -35,7 +38,7 @@ namespace PrimeWorks.DataBaseLibrary
 		{
 			PWObject result = a_Handler(a_Object, a_State, a_IsFirstPass);
 			List<PWObject> children;
-			if (result == null && m_Children.TryGetValue(a_Object, out children)) {
+			if (result == null && m_Children.TryGetValue(a_Object.Name, out children)) {
 				foreach (PWObject child in children) {
 					result = Recurse(a_Handler, child, a_State, false);
 					if (result != null) break;

@@ -1,5 +1,7 @@
 // Stand-in for the host program's object model (PrimeWorks.CommonData): an object of the
-// host's tree, with the members that the plug-in and the example host use.
+// host's tree, with the members that the plug-in and the example host use. It is serializable,
+// so that a drag carries a copy of it through OLE to the WPF graph.
+using System;
 using System.Collections.Generic;
 
 namespace PrimeWorks.CommonData
@@ -21,6 +23,7 @@ namespace PrimeWorks.CommonData
 		Shadow
 	}
 
+	[Serializable]
 	public class PWObject
 	{
 		public PWObject(string a_Name, ObjectType a_DataObjectType)
