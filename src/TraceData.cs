@@ -221,7 +221,7 @@ namespace Valmebex.GraphPlugin
                         pointListList.Add(pointList);
                     pointList = new PointBlock();
                 }
-                else
+                else if (valueIsRead)
                     pointList.PointList.Add(new System.Windows.Point(a_AxisCalc.DateTimeToDouble(time1), value));
             }
             if (pointList.PointList.Count > 0)
@@ -288,13 +288,13 @@ namespace Valmebex.GraphPlugin
         }
 
         /// <summary>
-        /// Recomputes min, max and total over the X axis range now shown. Min and max use only
-        /// readings inside start..end inclusive, rounded to 3 places. If no such reading exists,
-        /// both stay 0.
+        /// Recomputes min, max and total over the X axis range now shown, while the trace is on a
+        /// chart with a date X axis. Min, max and total use only readings inside start..end
+        /// inclusive, rounded to 3 places. If no such reading exists, min and max stay 0.
         /// </summary>
         public void CalculateMetrics()
         {
-            if (m_Trace.ParentChart != null)
+            if (m_Trace.ParentChart != null && m_Trace.XAxis.AxisCalculator is DateTimeAxisCalculator)
             {
                 double total = 0, min = 0, max = 0;
                 int dataPrecision = 3;
@@ -338,15 +338,15 @@ namespace Valmebex.GraphPlugin
                                 first = false;
                             }
 
-                            if (IsTotalable)
+                            if (IsTotalable && time >= start && time <= end)
                             {
                                 // value is overwritten here, so the min/max step has to run before
                                 // this conversion.
                                 value = DataUnitsType.ConvertUnits(value, this.Units.DataUnitsEnum, DataUnitsEnum.LITERS_PER_SEC);
                                 // Each reading counts as a rate held for one data interval. For
-                                // example, 2 L/s over a 60 s interval adds 120 before conversion
-                                // to TotalUnits.
-                                total += DataUnitsType.ConvertUnits(value * this.LoggedData.DataInterval.TotalSeconds, DataUnitsEnum.SECs, this.TotalUnits);
+                                // example, 2 L/s over a 60 s interval adds 120 litres before
+                                // conversion to TotalUnits.
+                                total += DataUnitsType.ConvertUnits(value * this.LoggedData.DataInterval.TotalSeconds, DataUnitsEnum.Litre, this.TotalUnits);
                             }
                         }
 

@@ -114,10 +114,11 @@ namespace PrimeWorks.CommonData
 
 		/// <summary>
 		/// The unit a function type is shown in: a volume channel logs a rate, shown in litres per
-		/// second, and every other type keeps a_Fallback.
+		/// second, a flow is totalled in litres, and every other type keeps a_Fallback.
 		/// </summary>
 		public static DataUnitsEnum GetDefaultUnits(LoggingFunctionEnum a_Function, DataUnitsEnum a_Fallback)
 		{
+			if (a_Function == LoggingFunctionEnum.FLOW) return DataUnitsEnum.Litre;
 			return a_Function == LoggingFunctionEnum.VOLUME ? DataUnitsEnum.LITERS_PER_SEC : a_Fallback;
 		}
 
