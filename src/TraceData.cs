@@ -195,37 +195,37 @@ namespace Valmebex.GraphPlugin
         }
 
         /// <summary>
-        /// Replaces the trace's point blocks with the readings from a_LoggedData. A -9999.99
+        /// Replaces the trace's point blocks with the readings from a_LoggedData. A NO_VALUE
         /// reading is a gap that ends the current block, so the line is broken there.
         /// </summary>
         public void ParseLoggingFunction(LoggingFunction a_LoggedData, DateTimeAxisCalculator a_AxisCalc, DataUnitsType a_UnitsToParse)
         {
-            System.Collections.Generic.List<PointBlock> pointListList = new System.Collections.Generic.List<PointBlock>();
-            PointBlock pointList = new PointBlock();
+            System.Collections.Generic.List<PointBlock> pointBlocks = new System.Collections.Generic.List<PointBlock>();
+            PointBlock pointBlock = new PointBlock();
             double value = 0;
-            DateTime time1 = DateTime.Now;
+            DateTime time = DateTime.Now;
 
-            bool valueIsRead = a_LoggedData.GetFirstReading(out value, out time1, a_UnitsToParse.DataUnitsEnum);
+            bool valueIsRead = a_LoggedData.GetFirstReading(out value, out time, a_UnitsToParse.DataUnitsEnum);
 
-            if (valueIsRead && value != -9999.99)
-                pointList.PointList.Add(new System.Windows.Point(a_AxisCalc.DateTimeToDouble(time1), value));
+            if (valueIsRead && value != LoggingFunction.NO_VALUE)
+                pointBlock.PointList.Add(new System.Windows.Point(a_AxisCalc.DateTimeToDouble(time), value));
             while (valueIsRead)
             {
-                valueIsRead = a_LoggedData.GetNextReading(out value, out time1);
+                valueIsRead = a_LoggedData.GetNextReading(out value, out time);
 
-                if (value == -9999.99)
+                if (value == LoggingFunction.NO_VALUE)
                 {
                     // Empty blocks are never kept, so a gap at the start or several gaps in a row
                     // add no block.
-                    if (pointList.PointList.Count > 0)
-                        pointListList.Add(pointList);
-                    pointList = new PointBlock();
+                    if (pointBlock.PointList.Count > 0)
+                        pointBlocks.Add(pointBlock);
+                    pointBlock = new PointBlock();
                 }
                 else if (valueIsRead)
-                    pointList.PointList.Add(new System.Windows.Point(a_AxisCalc.DateTimeToDouble(time1), value));
+                    pointBlock.PointList.Add(new System.Windows.Point(a_AxisCalc.DateTimeToDouble(time), value));
             }
-            if (pointList.PointList.Count > 0)
-                pointListList.Add(pointList);
+            if (pointBlock.PointList.Count > 0)
+                pointBlocks.Add(pointBlock);
 
             this.Units = a_UnitsToParse;
             NotifyPropertyChanged("Units");
@@ -234,7 +234,7 @@ namespace Valmebex.GraphPlugin
             // rebuilt.
             Trace.SuspendRedraw();
             Trace.PointBlockList.Clear();
-            foreach (PointBlock v in pointListList)
+            foreach (PointBlock v in pointBlocks)
                 Trace.PointBlockList.Add(v);
             Trace.ResumeRedraw();
 
@@ -319,7 +319,7 @@ namespace Valmebex.GraphPlugin
                     bool first = true;
                     do
                     {
-                        if (value != PrimeWorks.CommonData.LoggingFunction.NO_VALUE)
+                        if (value != LoggingFunction.NO_VALUE)
                         {
                             if (time >= start && time <= end)
                             {
