@@ -356,8 +356,6 @@ namespace Valmebex.GraphPlugin
 		/// </summary>
 		private TraceData AddLoggedData(LoggingFunction a_LoggedData, DrawMode a_DrawMode, string a_CustomSuffix, string XAxisKey)
 		{
-			DateTime start = DateTime.Now;
-
 			Trace trace = Chart.GetNewTrace(XAxisKey, Valmebex.GraphPlugin.TraceData.GetDataTypeKey(a_LoggedData));
 			string[] splitName = a_LoggedData.Name.Split(' ');
 			trace.Name = string.Format("{0} - {1} {2} {3} {4} {5}",
@@ -373,7 +371,6 @@ namespace Valmebex.GraphPlugin
 			// Must run before AddTraceToChart: it assigns the shared Y axis, parses the readings
 			// and sets the colour that the first-trace scaling and the labels rely on.
 			SetupTrace(traceData, a_DrawMode);
-			TimeSpan timeTaken = DateTime.Now.Subtract(start);
 			AddTraceToChart(traceData);
 			return traceData;
 		}
@@ -447,7 +444,7 @@ namespace Valmebex.GraphPlugin
 			// Unit lists are built once per data type key. Alarm readings use alarm count or
 			// duration units for the list, and a null list becomes empty.
 			if (!m_UnitsCollections.ContainsKey(dataTypeKey)) {
-				LoggingFunctionEnum func = (LoggingFunctionEnum)a_NewTraceData.LoggedData.Type;
+				LoggingFunctionEnum func = a_NewTraceData.LoggedData.Type;
 				if (a_NewTraceData.LoggedData.ReadingsType.ReadingsTypeEnum == ReadingsTypeEnum.Alarm) {
 					switch (a_NewTraceData.LoggedData.Type.LoggingFunctionEnum) {
 						case LoggingFunctionEnum.CumulativeTotal:
@@ -545,16 +542,14 @@ namespace Valmebex.GraphPlugin
 			DateTimeAxisCalculator dateAxisCalculator = m_DateTimeAxis.AxisCalculator as DateTimeAxisCalculator;
 			switch ((DataRange)(m_ComboBox_DataRange.SelectedItem as EnumUIObject).Value) {
 				case DataRange.Last24Hours:
-					double last24Hours = 0;
-					last24Hours = dateAxisCalculator.DateTimeToDouble(lastReading);
+					double last24Hours = dateAxisCalculator.DateTimeToDouble(lastReading);
 					// One axis unit is one day, so subtracting 1 from the last reading gives the
 					// last 24 hours.
 					visibleRange = new Range(last24Hours - 1, last24Hours);
 					break;
 				case DataRange.Last7Days:
 					if (m_DateTimeAxis != null) {
-						double last7Days = 0;
-						last7Days = dateAxisCalculator.DateTimeToDouble(lastReading);
+						double last7Days = dateAxisCalculator.DateTimeToDouble(lastReading);
 						visibleRange = new Range(last7Days - 7, last7Days);
 					}
 					break;
@@ -577,13 +572,11 @@ namespace Valmebex.GraphPlugin
 					}
 					break;
 				case DataRange.Last2Weeks:
-					double last2Weeks = 0;
-					last2Weeks = dateAxisCalculator.DateTimeToDouble(lastReading);
+					double last2Weeks = dateAxisCalculator.DateTimeToDouble(lastReading);
 					visibleRange = new Range(last2Weeks - (7 * 2), last2Weeks);
 					break;
 				case DataRange.Last30Days:
-					double last30Days = 0;
-					last30Days = dateAxisCalculator.DateTimeToDouble(lastReading);
+					double last30Days = dateAxisCalculator.DateTimeToDouble(lastReading);
 					visibleRange = new Range(last30Days - 30, last30Days);
 					break;
 				case DataRange.LastMonth: {
@@ -606,8 +599,7 @@ namespace Valmebex.GraphPlugin
 					}
 					break;
 				case DataRange.LastYear:
-					double lastYear = 0;
-					lastYear = dateAxisCalculator.DateTimeToDouble(lastReading);
+					double lastYear = dateAxisCalculator.DateTimeToDouble(lastReading);
 					visibleRange = new Range(lastYear - 365, lastYear);
 					break;
 				case DataRange.ThisYear: {
@@ -736,13 +728,12 @@ namespace Valmebex.GraphPlugin
 						// A missing reading on either side closes the current block, so gaps show
 						// as breaks in the compare trace rather than as zero values.
 						if (currentOverlayValue != LoggingFunction.NO_VALUE && currentMainValue != LoggingFunction.NO_VALUE) {
-							currentMainValue = DataUnitsType.ConvertUnits(currentMainValue, a_OverlayRootTrace.LoggedData.DataUnits, m_CurrentUnitsDict[a_OverlayRootTrace.DataTypeKey]); ;
-							double p = currentMainValue - currentOverlayValue;
-							DateTimeAxisCalculator.DateTimeToDouble(currentOverlayDateTime);
+							currentMainValue = DataUnitsType.ConvertUnits(currentMainValue, a_OverlayRootTrace.LoggedData.DataUnits, m_CurrentUnitsDict[a_OverlayRootTrace.DataTypeKey]);
+							double difference = currentMainValue - currentOverlayValue;
 							// With no shift both readings come from the same series, so the
 							// difference is forced to a flat zero line.
-							if (overlayOffset == 0) p = 0;
-							pointBlock.PointList.Add(new Point(DateTimeAxisCalculator.DateTimeToDouble(dataTime), p));
+							if (overlayOffset == 0) difference = 0;
+							pointBlock.PointList.Add(new Point(DateTimeAxisCalculator.DateTimeToDouble(dataTime), difference));
 						} else {
 							endedBlock = true;
 						}
@@ -1079,8 +1070,7 @@ namespace Valmebex.GraphPlugin
 
 		private void EditLabel(ChartLabel a_LabelToEdit)
 		{
-			Size s = new Size(150, 50);
-			a_LabelToEdit.Edit(s, s, false, true);
+			a_LabelToEdit.Edit(LABEL_EDIT_SIZE, LABEL_EDIT_SIZE, false, true);
 		}
 
 		private void MoveLabel(ChartLabel a_Label, Point point)
@@ -1170,7 +1160,6 @@ namespace Valmebex.GraphPlugin
 				m_Grid_PrintArea.Measure(printSize);
 				m_Grid_PrintArea.Arrange(new Rect(new Point(margin, margin), printSize));
 				Chart.OnResize(printAreaOriginalSize);
-				Size newSize = new Size(Chart.ActualWidth, Chart.ActualHeight);
 				Chart.RedrawAll();
 				printDialog.PrintVisual(m_Grid_PrintArea, PluginResources.strGraphPrint);
 				m_Legend.SelectedIndex = selectedItemIndex;
@@ -1430,7 +1419,7 @@ namespace Valmebex.GraphPlugin
 			ChartLabel labelToRemove = ((sender as MenuItem).Parent as ContextMenu).Tag as ChartLabel;
 			foreach (TraceData traceData in m_TraceDataCollection) {
 				if (traceData.Trace.Labels.Contains(labelToRemove)) {
-					traceData.LoggedData.DataLabels.Remove(((LoggingFunction.DataLabel)(labelToRemove.Tag)));
+					traceData.LoggedData.DataLabels.Remove((LoggingFunction.DataLabel)labelToRemove.Tag);
 					traceData.NeedsSaving = true;
 				}
 			}
@@ -1531,7 +1520,7 @@ namespace Valmebex.GraphPlugin
 				case ObjectType.BaseStation:
 				case ObjectType.Meter:
 				case ObjectType.Shadow:
-					AddPWObject(objectDropped as PWObject);
+					AddPWObject(objectDropped);
 					break;
 				default:
 					break;
